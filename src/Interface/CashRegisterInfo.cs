@@ -1,0 +1,8 @@
+namespace Resto.Front.Api.DatecsCashRegisterPlugin.Interface
+{
+    internal class CashRegisterInfo
+    {
+        public bool PrintOrderNumber { get; set; }
+        public bool FullCheque { get; set; }
+    }
+}
