@@ -21,7 +21,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.Extensions
             var caller = new StackTrace().GetFrames()
                 .Select(frame => frame.GetMethod())
                 .First(method => method.DeclaringType != typeof(PluginLog) && method.DeclaringType != typeof(PluginLogExtensions));
-            var texts = args.Select(arg => arg is string || arg is Exception ? (arg as Exception)?.Message ?? (string)arg : JsonConvert.SerializeObject(arg));
+            var texts = args.Select(arg => arg is Exception exception ? exception.Message : arg as string ?? JsonConvert.SerializeObject(arg));
             return string.Join(" ", new[] { caller.Name, what }.Concat(texts).Where(text => text != ""));
         }
     }
