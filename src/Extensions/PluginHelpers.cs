@@ -12,7 +12,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.Extensions
 {
     internal static class PluginHelpers
     {
-        private const int MaxLineLength = 26;
+        public const int MaxLineLength = 26;
 
         public static void Debug(ILog log, string message) => log.Debug(message);
 

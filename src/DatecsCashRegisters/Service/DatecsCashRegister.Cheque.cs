@@ -11,7 +11,6 @@ using Resto.Front.Api.DatecsCashRegisterPlugin.Resourses;
 using Resto.Front.Api.DatecsCashRegisterPlugin.Service.DatecsExecuteCommands;
 using Resto.Front.Api.DatecsCashRegisterPlugin.Service.Project;
 using Resto.Front.Api.Exceptions;
-using Project = Resto.Front.Api.DatecsCashRegisterPlugin.Service.Project;
 
 namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
 {
@@ -140,7 +139,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
             foreach (var item in PluginItemFactory.GetOrderItems(billTask))
             {
                 // An empty or null tax id falls back to tax group "Б".
-                string taxGroup = string.IsNullOrEmpty(item.TaxId) ? "Б" : item.TaxId ?? "Б";
+                string taxGroup = string.IsNullOrEmpty(item.TaxId) ? "Б" : item.TaxId;
                 
                 string quantity = SalesHelper.DecimalToFormattedStrings(item.Amount, "F3");
                 string singlePrice = SalesHelper.DecimalToFormattedStrings(item.Price, "F2");
@@ -151,7 +150,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
 
                 foreach (var modifier in item.Modifiers)
                 {
-                    taxGroup = string.IsNullOrEmpty(modifier.TaxId) ? "Б" : modifier.TaxId ?? "Б";
+                    taxGroup = string.IsNullOrEmpty(modifier.TaxId) ? "Б" : modifier.TaxId;
 
                     quantity = SalesHelper.DecimalToFormattedStrings(modifier.Amount, "F3");
                     singlePrice = SalesHelper.DecimalToFormattedStrings(modifier.Price, "F2");
@@ -185,7 +184,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
 
                 //Если не устанавливается и не печатается надбавка(существует возможность наложения обеих типов наценок), то необходимо обработать поле скидки
                 decimal overlayDiscount;
-                Project.SalesHelper.GetDiscountOrIncreaseAmount(saleIncrease, saleDiscount, out overlayDiscount);
+                SalesHelper.GetDiscountOrIncreaseAmount(saleIncrease, saleDiscount, out overlayDiscount);
                 // When the line has no increase, the discount value from the helper is added to
                 // the prepayment adjustment, so both appear in a single amount.
                 string increaseDiscountAmount = SalesHelper.DecimalToFormattedStrings(saleIncrease == 0 ? paySum + overlayDiscount : paySum, "F2");
@@ -195,7 +194,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
             else if (saleDiscount > 0 || saleIncrease > 0)
             {
                 decimal increaseDiscountAmount;
-                Project.SalesHelper.GetDiscountOrIncreaseAmount(saleIncrease, saleDiscount, out increaseDiscountAmount);
+                SalesHelper.GetDiscountOrIncreaseAmount(saleIncrease, saleDiscount, out increaseDiscountAmount);
                 string increaseDiscountAmountString = SalesHelper.DecimalToFormattedStrings(increaseDiscountAmount, "F2");
                 FiscalCommand(() => ExecuteReceipt.SaleDiscountOrIncrease(_fP, firstPartName, secondPartName, taxGroup, singlePrice, quantity, increaseDiscountAmountString));
             }
@@ -215,9 +214,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
             // changes only when the name changes.
             if (NeedPrintGuestName)
             {
-                var orderedSales = new List<ChequeSale>();
-                orderedSales.AddRange(chequeTask.Sales.OrderBy(x => x.GuestName));
-                SalesToProcees = orderedSales;
+                SalesToProcees = chequeTask.Sales.OrderBy(x => x.GuestName).ToList();
             }
 
             foreach (var sale in SalesToProcees)

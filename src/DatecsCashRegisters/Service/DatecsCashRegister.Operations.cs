@@ -34,7 +34,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
                 // When the task has neither cash nor card payments, a single internal-service
                 // payment is registered so the receipt still carries a payment before it is
                 // closed.
-                if (chequeTask?.CardPayments?.Count == 0 && chequeTask?.CashPayments?.Count == 0)
+                if (chequeTask.CardPayments.Count == 0 && chequeTask.CashPayments.Count == 0)
                 {
                     paymentProcessingStrategies.Add(new PaymentInternalServiceStrategy());
                 }
@@ -91,11 +91,11 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
             // Any line over 26 characters makes the whole set go through Substring. Blank or
             // whitespace-only lines are then dropped, and each remaining line is trimmed and
             // printed after the total.
-            if (strings.Any(x => x.Length > 26))
+            if (strings.Any(x => x.Length > PluginHelpers.MaxLineLength))
             {
                 strings = strings.Substring();
             }
-            strings.Where(text => !string.IsNullOrWhiteSpace(text)).ForEach(text => FiscalCommand(() => ExecuteReceiptFiscal.PrintTextAfterTotal(_fP, text?.Trim())));
+            strings.Where(text => !string.IsNullOrWhiteSpace(text)).ForEach(text => FiscalCommand(() => ExecuteReceiptFiscal.PrintTextAfterTotal(_fP, text.Trim())));
             _log.FinishMethod();
         }
         public CashRegisterResult DoOpenSession(OpenSessionTask task, IUser cashier, IViewManager viewManager)
