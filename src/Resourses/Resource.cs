@@ -2,7 +2,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.Resourses
 {
     internal static class Resource
     {
-        public const string ResonReturnString = "Return of goods";
+        public const string ReasonReturnString = "Return of goods";
         public const string UnknownTaxRateString = "The tax group of a product is not set.";
         public const string DeviceNotStartedString = "The cash register is not started.";
         public const string FiscalCommandFailedString = "The fiscal printer refused the command, code {0}.";

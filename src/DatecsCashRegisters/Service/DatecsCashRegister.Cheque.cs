@@ -208,16 +208,16 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
             var prepaymentSum = chequeTask.PrepaymentSum;
 
             string guestName = string.Empty;
-            var SalesToProcees = chequeTask.Sales;
+            var SalesToProcess = chequeTask.Sales;
 
             // Sorting by guest name keeps each guest's sales together. That way the guest heading
             // changes only when the name changes.
             if (NeedPrintGuestName)
             {
-                SalesToProcees = chequeTask.Sales.OrderBy(x => x.GuestName).ToList();
+                SalesToProcess = chequeTask.Sales.OrderBy(x => x.GuestName).ToList();
             }
 
-            foreach (var sale in SalesToProcees)
+            foreach (var sale in SalesToProcess)
             {
                 _log.DebugInfo("sale", sale);
                 // A sale that fails validation cancels the receipt and aborts the whole cheque. No

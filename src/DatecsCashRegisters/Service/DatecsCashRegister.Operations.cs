@@ -121,7 +121,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
             // becomes "150.50".
             string cash = SalesHelper.DecimalToFormattedStrings(task.Sum, "F2");
 
-            FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, COMMAND_CHASH_IN_CASH_OUT, cash, ref outputValue));
+            FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, COMMAND_CASH_IN_CASH_OUT, cash, ref outputValue));
 
             PluginContext.Log.InfoFormat("Device: '{0} ({1})'. PayIn.", DeviceName, _deviceId);
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: finished. cash : {cash}. outputValue : {outputValue}");

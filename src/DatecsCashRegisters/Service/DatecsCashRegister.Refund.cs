@@ -50,7 +50,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
                 // sale.
                 string storno_FMNumber = _fP.device_Number_FMemory;
                 DebugInfo(_log, "storno_FMNumber is", storno_FMNumber);
-                var storno_Reason = Resource.ResonReturnString;
+                var storno_Reason = Resource.ReasonReturnString;
                 var allReceiptCount = "";
                 var stornoReceiptCount = "";
                 string operatorNumber = _fP.Operator_Code.ToString();
@@ -64,8 +64,8 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
                 // This command runs before the refund is opened because its output gives the
                 // receipt number used to build the new unique sale number.
                 FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, CMD_FISCAL_OPEN, "", ref output));
-                var numberReseipt = SalesHelper.TryGetLastChequeNumber(output);
-                string UNP = SalesHelper.GetUNP(_fP, numberReseipt, operatorNumber);
+                var numberReceipt = SalesHelper.TryGetLastChequeNumber(output);
+                string UNP = SalesHelper.GetUNP(_fP, numberReceipt, operatorNumber);
                 // An invoice sale refunds as a plain receipt when fiscal invoices are turned off.
                 var isFiscalInvoice = orderEntity.IsInvoice && Settings.Default.FiscalInvoices;
                 if (isFiscalInvoice)

@@ -20,7 +20,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
     {
         /// <summary>Its answer is the last document number.</summary>
         private const int CMD_FISCAL_OPEN = 113;
-        private const int COMMAND_CHASH_IN_CASH_OUT = 70;
+        private const int COMMAND_CASH_IN_CASH_OUT = 70;
         private const int COMMAND_TOTAL_INCOME = 110;
         private const string OPERATOR_PASSWORD = "1";
 
@@ -79,7 +79,7 @@ namespace Resto.Front.Api.DatecsCashRegisterPlugin.DatecsCashRegisters.Service
         {
             CheckStarted();
             string cashSum = "";
-            FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, COMMAND_CHASH_IN_CASH_OUT, "", ref cashSum));
+            FiscalCommand(() => ExecuteCommands.CmdCommand(_fP, COMMAND_CASH_IN_CASH_OUT, "", ref cashSum));
             return new CashRegisterResult { CashSum = decimal.Parse(cashSum, CultureInfo.InvariantCulture), TotalIncomeSum = GetTotalIncomeSum(), DocumentNumber = documentNumber };
         }
 
